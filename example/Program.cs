@@ -1,4 +1,4 @@
-// The host: loads the plug-in as the loader would, runs one body: <knurl stacks> <level> <damage>...
+// The host: loads the plug-in as the loader would and runs one body (see README).
 using HarmonyLib;
 using Knurl;
 using RoR2;

@@ -212,6 +212,10 @@ namespace Knurl
                 }
 
             }
+            else
+            {
+                armorbonus = 0f;
+            }
         }
 
     }

@@ -57,7 +57,7 @@ public static class ILPatternMatchingExt
 
     public static bool MatchLdcR4(this CodeInstruction instr, out float value)
     {
-        value = instr.opcode == OpCodes.Ldc_R4 ? (float)instr.operand : 0f;
+        value = instr.operand as float? ?? 0f;
         return instr.opcode == OpCodes.Ldc_R4;
     }
 

@@ -75,8 +75,9 @@ public class KnurlTests
     [Fact]
     public void NoKnurlOrNoInventoryHitsInFull()
     {
-        var health = Spawn(0, 1f);
-        Assert.Equal(0f, Bonus(health));
+        var health = Spawn(2, 8f);
+        health.body.inventory.GiveItem(ItemIndex.Knurl, -2);
+        Time.Advance(1f);
         Assert.Equal(50f, Hit(health, 50f).health);
         Assert.Equal(50f, Hit(Spawn(null, 0f), 50f).health);
     }
